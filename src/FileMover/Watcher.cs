@@ -10,13 +10,11 @@ namespace FileMover {
     /// </summary>
     public class Watcher {
         private Queue _queue;
-        private ILog _logger;
         private NameValueCollection _settings;
         private FileSystemWatcher _watcher;
 
         public Watcher(Queue queue, ILog logger, NameValueCollection settings) {
             _queue = queue;
-            _logger = logger;
             _settings = settings;
         }
 
