@@ -51,12 +51,12 @@ namespace Actions {
             NetworkCredential basicCredential =
                 new NetworkCredential (SmtpConfiguration.Username, SmtpConfiguration.Password);
 
-            SmtpClient client =
+            using SmtpClient client =
                 new SmtpClient (SmtpConfiguration.Host, SmtpConfiguration.Port);
             client.EnableSsl = SmtpConfiguration.EnableSsl;
             client.Credentials = basicCredential;
 
-            MailMessage message_to_send = new MailMessage ();
+            using MailMessage message_to_send = new MailMessage ();
             message_to_send.To.Add (SmtpConfiguration.AlertTo);
             // The sender display name is fixed; only the address comes from settings.
             message_to_send.From = new MailAddress (SmtpConfiguration.AlertFrom, "Edison Transport");

@@ -49,7 +49,7 @@ public class Sender {
             requestStream.Close();
         }
 
-        FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+        using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
         _logger.DebugFormat("FTP: {0}",RemoveCRLF(response.BannerMessage));
         _logger.DebugFormat("FTP: {0}",RemoveCRLF(response.WelcomeMessage));
