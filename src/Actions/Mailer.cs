@@ -65,7 +65,7 @@ namespace Actions {
             // line breaks and spacing.
             message_to_send.IsBodyHtml = true;
             message_to_send.Body = message;
-            message_to_send.Priority = System.Net.Mail.MailPriority.High;
+            message_to_send.Priority = MailPriority.High;
             client.Send (message_to_send);
         }
     }

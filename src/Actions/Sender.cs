@@ -64,7 +64,7 @@ public class Sender {
 					_logger.InfoFormat("FTP: Transfer completed successfully. Status code: {0}", response.StatusCode);
 				} else {
 					_logger.FatalFormat("FTP: Transfer did not complete successfully: Status code: {0}", response.StatusCode);
-					throw new System.Exception("FTP transfer failed");
+					throw new Exception("FTP transfer failed");
 				}
     }
 

@@ -124,7 +124,7 @@ namespace BGC {
 
             }
 
-            return (byte)195;
+            return 195;
         }
 
         public byte[] ConvertToCodepage858() {
